@@ -133,6 +133,13 @@ namespace ElbeTor
             try
             {
                 dbf.Open(System.IO.Path.Combine(cpath,dbf_name), System.IO.FileMode.Open);               
+                DbfRecord rec = new DbfRecord(dbf.Header);
+                for (int i = 0; i < 11; i++)
+                {
+                    rec[i] = rdata[i];
+                }
+                rec[11] = flname;
+                dbf.Write(rec);
             }
             catch {}
             finally
