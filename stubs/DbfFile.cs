@@ -32,7 +32,6 @@ namespace ElbeTor
                     offset += widths[i];
                 }
                 byte[] b = System.Text.Encoding.Latin1.GetBytes(value);
-                Array.Fill(Data, (byte)' ', offset, widths[column]);
                 Array.Copy(b, 0, Data, offset, Math.Min(b.Length, widths[column]));
             }
         }
