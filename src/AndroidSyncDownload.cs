@@ -74,8 +74,7 @@ namespace ElbeTor
                             VerifyDownload(o);
                         }
                         
-                        // Waits five seconds between requests; an exception skips this wait and
-                        // retries at once.
+                        // Waits five seconds between requests; an exception ends the loop.
                         System.Threading.Thread.Sleep(5000);
                     }
                 }
@@ -85,6 +84,7 @@ namespace ElbeTor
                     {
                         System.IO.File.Delete(System.IO.Path.Combine(tempPath, o + ".zip"));
                     }
+                    break;
                 }
             }
         }

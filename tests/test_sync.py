@@ -1,4 +1,4 @@
-import os, pathlib, shutil, struct, subprocess, sys, tempfile, threading, unittest
+import os, pathlib, shutil, socket, struct, subprocess, sys, tempfile, threading, unittest
 
 ROOT = os.path.dirname(os.path.dirname(os.path.abspath(__file__)))
 sys.path.insert(0, os.path.join(ROOT, "stubs"))
@@ -44,3 +44,12 @@ class SyncTest(unittest.TestCase):
             self.assertEqual([record[k * 40:(k + 1) * 40].strip() for k in range(11)], [name + str(k) for k in range(11)])
             names.append(name)
         self.assertEqual(sorted(names), ["a", "b"])
+
+    def test_unreachable_server_ends_the_run(self):
+        d = tempfile.mkdtemp()
+        self.addCleanup(shutil.rmtree, d)
+        with socket.socket() as s:
+            s.bind(("127.0.0.1", 0))
+            url = "http://127.0.0.1:%d/" % s.getsockname()[1]
+        subprocess.run(["dotnet", os.path.join(ROOT, "out", "AndroidSync.dll"), url, url, "ORDERS.DBF", d, "N1", "S1", os.path.join(d, "target")],
+                       env=dict(os.environ, temp=d), timeout=30, check=True)
