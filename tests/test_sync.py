@@ -9,6 +9,11 @@ def read(folder):
     return {p.name: p.read_bytes() for p in pathlib.Path(folder).iterdir()}
 
 
+def run(url, company, target, temp):
+    subprocess.run(["dotnet", os.path.join(ROOT, "out", "AndroidSync.dll"), url, url, "ORDERS.DBF", company, "N1", "S1", target],
+                   env=dict(os.environ, temp=temp), timeout=120, check=True)
+
+
 class SyncTest(unittest.TestCase):
     def test_download_verify_move_and_record(self):
         d = tempfile.mkdtemp()
@@ -26,8 +31,7 @@ class SyncTest(unittest.TestCase):
         server = syncserver.make_server(0, outbox)
         threading.Thread(target=server.serve_forever, daemon=True).start()
         url = "http://127.0.0.1:%d/" % server.server_port
-        subprocess.run(["dotnet", os.path.join(ROOT, "out", "AndroidSync.dll"), url, url, "ORDERS.DBF", company, "N1", "S1", target],
-                       env=dict(os.environ, temp=temp), timeout=120, check=True)
+        run(url, company, target, temp)
         server.shutdown()
         server.server_close()
         sent = read(outbox)
@@ -51,5 +55,4 @@ class SyncTest(unittest.TestCase):
         with socket.socket() as s:
             s.bind(("127.0.0.1", 0))
             url = "http://127.0.0.1:%d/" % s.getsockname()[1]
-        subprocess.run(["dotnet", os.path.join(ROOT, "out", "AndroidSync.dll"), url, url, "ORDERS.DBF", d, "N1", "S1", os.path.join(d, "target")],
-                       env=dict(os.environ, temp=d), timeout=30, check=True)
+        run(url, d, os.path.join(d, "target"), d)
