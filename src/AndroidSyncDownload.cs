@@ -52,8 +52,7 @@ namespace ElbeTor
                 {
                     using (System.Net.WebClient wc = new System.Net.WebClient())
                     {
-                        Guid g = Guid.NewGuid();
-                        o = g.ToString().Replace("-", "").ToUpper();
+                        o = Guid.NewGuid().ToString().Replace("-", "").ToUpper();
                         wc.DownloadFile(GlobalClass._url + "downloadorder.php?NID=" + nid + "&SYNCID=" + sid + "&NTYPE=PC&IMEI=0", System.IO.Path.Combine(tempPath, o + ".zip"));
                         // The server answers with a short status code instead of a package when
                         // there is nothing to send; reading the file as text tells the two apart.
