@@ -47,30 +47,30 @@ namespace ElbeTor
         {
             while (true)
             {
-                string o = "";
+                string filename = "";
                 try
                 {
                     using (System.Net.WebClient wc = new System.Net.WebClient())
                     {
-                        o = Guid.NewGuid().ToString().Replace("-", "").ToUpper();
-                        wc.DownloadFile(GlobalClass._url + "downloadorder.php?NID=" + nid + "&SYNCID=" + sid + "&NTYPE=PC&IMEI=0", System.IO.Path.Combine(tempPath, o + ".zip"));
+                        filename = Guid.NewGuid().ToString().Replace("-", "").ToUpper();
+                        wc.DownloadFile(GlobalClass._url + "downloadorder.php?NID=" + nid + "&SYNCID=" + sid + "&NTYPE=PC&IMEI=0", System.IO.Path.Combine(tempPath, filename + ".zip"));
                         // The server answers with a short status code instead of a package when
                         // there is nothing to send; reading the file as text tells the two apart.
-                        string e = System.IO.File.ReadAllText(System.IO.Path.Combine(tempPath, o + ".zip")).Trim();
+                        string answer = System.IO.File.ReadAllText(System.IO.Path.Combine(tempPath, filename + ".zip")).Trim();
                         // These four codes end the loop; any other content is treated as a package
                         // and verified.
-                        if (e == "000" || e == "444" || e == "888" || e == "001")
+                        if (answer == "000" || answer == "444" || answer == "888" || answer == "001")
                         {
-                            if (System.IO.File.Exists(System.IO.Path.Combine(tempPath, o + ".zip")))
+                            if (System.IO.File.Exists(System.IO.Path.Combine(tempPath, filename + ".zip")))
                             {
-                                System.IO.File.Delete(System.IO.Path.Combine(tempPath, o + ".zip"));
+                                System.IO.File.Delete(System.IO.Path.Combine(tempPath, filename + ".zip"));
                             }
                             break;
                         }
                         else
                         {
                             // verify and update
-                            VerifyDownload(o);
+                            VerifyDownload(filename);
                         }
                         
                         // Waits five seconds between requests; an exception ends the loop.
@@ -79,9 +79,9 @@ namespace ElbeTor
                 }
                 catch
                 {
-                    if (System.IO.File.Exists(System.IO.Path.Combine(tempPath, o + ".zip")))
+                    if (System.IO.File.Exists(System.IO.Path.Combine(tempPath, filename + ".zip")))
                     {
-                        System.IO.File.Delete(System.IO.Path.Combine(tempPath, o + ".zip"));
+                        System.IO.File.Delete(System.IO.Path.Combine(tempPath, filename + ".zip"));
                     }
                     break;
                 }
