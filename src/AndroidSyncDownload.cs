@@ -5,6 +5,9 @@ namespace ElbeTor
     class AndroidSyncDownload
     {
         private DbfFile dbf;
+        /// <summary>
+        /// The package name is a fresh GUID without dashes, in upper case.
+        /// </summary>
         private string dbf_name = "", cpath = "", nid = "", sid = "",tDir = "",tempPath = "";
 
         public AndroidSyncDownload(string dbname, string cmppath, string nodeid, string syncid, string target_dir)
@@ -49,7 +52,6 @@ namespace ElbeTor
                 {
                     using (System.Net.WebClient wc = new System.Net.WebClient())
                     {
-                        // The package name is a fresh GUID without dashes, in upper case.
                         filename = Guid.NewGuid().ToString().Replace("-", "").ToUpper();
                         wc.DownloadFile(GlobalClass._url + "downloadorder.php?NID=" + nid + "&SYNCID=" + sid + "&NTYPE=PC&IMEI=0", System.IO.Path.Combine(tempPath, filename + ".zip"));
                         // The server answers with a short status code instead of a package when
